@@ -1,0 +1,4 @@
+public interface IScriptResult
+{
+    List<string> LogMessages { get; set; }
+}

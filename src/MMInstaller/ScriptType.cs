@@ -1,0 +1,6 @@
+namespace MMInstaller;
+
+public enum ScriptType
+{
+    Uninstall
+}
