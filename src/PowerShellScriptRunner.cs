@@ -8,13 +8,13 @@ public class PowerShellScriptRunner
 {
     public static T ExecuteScript<T>(string script, Dictionary<string, string> parameters = null) where T : new()
     {
+        string tempFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ps1");
         try
         {
             StringBuilder output = new StringBuilder();
             StringBuilder error = new StringBuilder();
 
             // Create a temporary file for the script
-            string tempFilePath = Path.GetTempFileName() + ".ps1";
             File.WriteAllText(tempFilePath, script);
 
             ProcessStartInfo psi = new ProcessStartInfo
@@ -67,9 +67,6 @@ public class PowerShellScriptRunner
                 process.WaitForExit();
                 Console.WriteLine($"PowerShell script exited with code: {process.ExitCode}");
 
-                // Clean up the temporary file
-                File.Delete(tempFilePath);
-
                 if (process.ExitCode != 0)
                 {
                     throw new Exception($"PowerShell script failed with exit code {process.ExitCode}. Error: {error}");
@@ -81,6 +78,11 @@ public class PowerShellScriptRunner
         catch (Exception ex)
         {
             throw;
+        }
+        finally
+        {
+            // Clean up the temporary file
+            File.Delete(tempFilePath);
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 public class VersionComparer
 {
@@ -18,6 +19,10 @@ public class VersionComparer
         // Parse and compare versions if they're different
         var current = ParseVersion(currentVersion);
         var @new = ParseVersion(newVersion);
+        if (current.Length == 0 || @new.Length == 0)
+        {
+            return false; // Can't compare invalid versions
+        }
 
         for (int i = 0; i < Math.Min(current.Length, @new.Length); i++)
         {
@@ -31,7 +36,7 @@ public class VersionComparer
             }
         }
 
-        return @new.Length > current.Length; // More segments in the new version means it's newer
+        return @new.Skip(current.Length).Any(segment => segment > 0); // A further non-zero segment in the new version means it's newer
     }
 
     public static bool AreVersionsEqual(string version1, string version2)
@@ -44,14 +49,14 @@ public class VersionComparer
         var v1 = ParseVersion(version1);
         var v2 = ParseVersion(version2);
 
-        if (v1.Length != v2.Length)
+        if (v1.Length == 0 || v2.Length == 0)
         {
             return false;
         }
 
-        for (int i = 0; i < v1.Length; i++)
+        for (int i = 0; i < Math.Max(v1.Length, v2.Length); i++)
         {
-            if (v1[i] != v2[i])
+            if (v1.ElementAtOrDefault(i) != v2.ElementAtOrDefault(i))
             {
                 return false;
             }

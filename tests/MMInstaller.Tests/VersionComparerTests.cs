@@ -18,8 +18,8 @@ public class VersionComparerTests
     [Theory]
     [InlineData("3.1.0", "3.1.0", true)]
     [InlineData("3.1.0", "3.1.1", false)]
-    [InlineData("3.1", "3.1.0", false)]
-    public void AreVersionsEqual_NeedsTheSameSegments(string version1, string version2, bool expected)
+    [InlineData("3.1", "3.1.0", true)]
+    public void AreVersionsEqual_TreatsMissingSegmentsAsZero(string version1, string version2, bool expected)
     {
         Assert.Equal(expected, VersionComparer.AreVersionsEqual(version1, version2));
     }

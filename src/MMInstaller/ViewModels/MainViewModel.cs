@@ -164,7 +164,7 @@ public class MainViewModel : INotifyPropertyChanged
     {
         _logBuilder = new StringBuilder();
 
-        RefreshDataCommand = new AsyncRelayCommand(async () => await RefreshDataAsync(), () => !IsBusy);
+        RefreshDataCommand = new AsyncRelayCommand(async () => { ClearLog(); await RefreshDataAsync(); }, () => !IsBusy);
         UninstallCommand = new AsyncRelayCommand(async () => await UninstallLocalVersionAsync(), () => MMFilesFound && !IsBusy);
         InstallCommand = new AsyncRelayCommand<string>(InstallVersionFromWeb, CanInstall);
         CloseWindowCommand = new RelayCommand(CloseWindow);
@@ -454,7 +454,6 @@ public class MainViewModel : INotifyPropertyChanged
     {
         IsBusy = true;
         Progress = 0;
-        ClearLog();
         AddLogMessage("Looking for Margin Master Installation");
         var mmFolders = Directory.Exists(ProgramFilesLorraBexFolder)
             ? Directory.GetDirectories(ProgramFilesLorraBexFolder).Where(x => Path.GetFileName(x).StartsWith("Margin"))
@@ -487,6 +486,7 @@ public class MainViewModel : INotifyPropertyChanged
         else
         {
             MMFilesFound = false;
+            MMVersionFound = string.Empty;
             AddLogMessage("Margin Master Installation not found.");
         }
            
