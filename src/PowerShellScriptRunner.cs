@@ -75,10 +75,6 @@ public class PowerShellScriptRunner
 
             return ParseOutput<T>(output.ToString());
         }
-        catch (Exception ex)
-        {
-            throw;
-        }
         finally
         {
             // Clean up the temporary file

@@ -69,13 +69,13 @@ public class VersionComparer
     {
         try
         {
-            if (string.IsNullOrWhiteSpace(version) || string.IsNullOrEmpty(version))
+            if (string.IsNullOrWhiteSpace(version))
             {
                 return new int[] { };
             }
             return Array.ConvertAll(version.Split('.'), int.Parse);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return new int[] { };
         }

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Security.Principal;
 using System.Windows;
-using MMInstaller;
 
 namespace MMInstaller;
 
@@ -43,7 +42,7 @@ public static class UACHelper
             Process.Start(startInfo);
             Application.Current.Shutdown(); // Close the current instance
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             MessageBox.Show("The application must be run as administrator.", "Elevation Required", MessageBoxButton.OK, MessageBoxImage.Warning);
         }

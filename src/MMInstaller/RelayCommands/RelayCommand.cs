@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 namespace MMInstaller.RelayCommands;
 
-public class RelayCommand : System.Windows.Input.ICommand
+public class RelayCommand : ICommand
 {
     private readonly Action _execute;
     private readonly Func<bool> _canExecute;

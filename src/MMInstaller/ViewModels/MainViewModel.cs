@@ -335,7 +335,7 @@ public class MainViewModel : INotifyPropertyChanged
     // Helper functions
     public async Task<bool> ReuseLocalInstallerFile(string fileName)
     {
-        return System.IO.File.Exists(GetLocalInstallerFile(fileName))
+        return File.Exists(GetLocalInstallerFile(fileName))
            && PromptUser("A file named '" + fileName + "' already exists in your Downloads folder. Would you like to use this file?", "File Found Locally");
     }
 
