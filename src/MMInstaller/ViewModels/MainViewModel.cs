@@ -68,7 +68,7 @@ public class MainViewModel : INotifyPropertyChanged
                     Progress = 0;
                 }
                 // Notify the relevant commands to re-evaluate whether they can execute
-                (UninstallCommand as RelayCommand)?.RaiseCanExecuteChanged();
+                (UninstallCommand as AsyncRelayCommand)?.RaiseCanExecuteChanged();
             }
         }
     }
